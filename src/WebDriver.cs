@@ -51,7 +51,6 @@ namespace WebEcs
                 options.AddArguments("--headless", "--no-sandbox", "--disable-gpu", "--no-first-run",
                                      "--disable-background-networking", "--disable-component-update", "--disable-sync");
                 options.AddUserProfilePreference("download.default_directory", sDownloadDirectory);
-                options.AddUserProfilePreference("download.prompt_for_download", false);
                 ChromeDriverService service = ChromeDriverService.CreateDefaultService();
                 service.SuppressInitialDiagnosticInformation = true;
                 service.HideCommandPromptWindow = true;
