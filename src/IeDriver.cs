@@ -168,50 +168,26 @@ namespace WebEcs
         /*************************************************************/
         public void GetFileNamesAndLinks(string[] rgFiles, string[] rgLinks, string[] rgTypes)
         {
-            int k = 0;
-            foreach (IWebElement link in FindTypedLinks(rgTypes))
-            {
-                if (k >= rgFiles.Length || k >= rgLinks.Length)
-                {
-                    break;
-                }
-                rgFiles[k] = link.Text.Trim();
-                rgLinks[k] = link.GetAttribute("outerHTML");
-                k++;
-            }
+            ListFileNamesAndLinks(FindTypedLinks(rgTypes), rgFiles, rgLinks);
         }
 
         public void GetExactFileNames(string[] rgFiles, string[] rgTypes)
         {
-            int k = 0;
-            foreach (IWebElement link in FindTypedLinks(rgTypes))
-            {
-                if (k >= rgFiles.Length)
-                {
-                    break;
-                }
-                rgFiles[k++] = link.Text.Trim();
-            }
+            ListFileNamesAndLinks(FindTypedLinks(rgTypes), rgFiles, null);
         }
 
         public void GetFileNamesAndLinksWithoutFilter(string[] rgFiles, string[] rgLinks, string[] rgTypes, string sMarker)
         {
             // The first link of every table row that holds the marked control
-            int k = 0;
+            List<IWebElement> rgFirstLinks = new List<IWebElement>();
             foreach (IWebElement row in Browser.FindElements(By.TagName("tr")))
             {
-                if (k >= rgFiles.Length || k >= rgLinks.Length)
-                {
-                    break;
-                }
                 if (HasMarkedControl(row, sMarker))
                 {
-                    IWebElement link = row.FindElements(By.TagName("a"))[0];
-                    rgFiles[k] = link.Text.Trim();
-                    rgLinks[k] = link.GetAttribute("outerHTML");
-                    k++;
+                    rgFirstLinks.Add(row.FindElements(By.TagName("a"))[0]);
                 }
             }
+            ListFileNamesAndLinks(rgFirstLinks, rgFiles, rgLinks);
         }
 
         public bool ClickIconButtonLink(string sFileName, string sIconName, bool bWait)
@@ -317,6 +293,19 @@ namespace WebEcs
                 }
             }
             return rgLinks;
+        }
+
+        private static void ListFileNamesAndLinks(List<IWebElement> rgFound, string[] rgFiles, string[] rgLinks)
+        {
+            // Each link's trimmed text, and its outer HTML where links are asked for
+            for (int k = 0; k < rgFound.Count && k < rgFiles.Length && (rgLinks == null || k < rgLinks.Length); k++)
+            {
+                rgFiles[k] = rgFound[k].Text.Trim();
+                if (rgLinks != null)
+                {
+                    rgLinks[k] = rgFound[k].GetAttribute("outerHTML");
+                }
+            }
         }
 
         private static bool HasMarkedControl(IWebElement row, string sMarker)
