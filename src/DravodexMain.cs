@@ -495,7 +495,8 @@ namespace WebEcs
                 // Pause for page completion
                 System.Threading.Thread.Sleep(1000);
                 
-                return true;
+                // The site asks again for a new password where it rejected this one
+                return !ieDriver.CheckPageForMessage(webScript.PasswordExpiredMessage);
 
             }
             catch (System.Exception ex)
@@ -1970,7 +1971,8 @@ namespace WebEcs
 
             try
             {
-                hSnapshot = NativeWin32.CreateToolhelp32Snapshot(2, 0);
+                // Snapshot of the processes and their threads
+                hSnapshot = NativeWin32.CreateToolhelp32Snapshot(6, 0);
                 NativeWin32.PROCESSENTRY32 procEntry = new NativeWin32.PROCESSENTRY32();
                 procEntry.dwSize = (UInt32)Marshal.SizeOf(typeof(NativeWin32.PROCESSENTRY32));
                 if (NativeWin32.Process32First(hSnapshot, ref procEntry) == false)
@@ -2516,7 +2518,9 @@ namespace WebEcs
             catch ( System.Exception ex )
             {
                 WriteExceptionError("Attempting to abort DRAVODEX Web ECS", ex);
-                CheckForUserAbortOld();
+
+                // Abort even where a step of it failed
+                Environment.Exit(0);
             }
         }
     }

@@ -184,7 +184,12 @@ namespace WebEcs
             {
                 if (HasMarkedControl(row, sMarker))
                 {
-                    rgFirstLinks.Add(row.FindElements(By.TagName("a"))[0]);
+                    // A row without a link lists no file
+                    IList<IWebElement> rgRowLinks = row.FindElements(By.TagName("a"));
+                    if (rgRowLinks.Count > 0)
+                    {
+                        rgFirstLinks.Add(rgRowLinks[0]);
+                    }
                 }
             }
             ListFileNamesAndLinks(rgFirstLinks, rgFiles, rgLinks);

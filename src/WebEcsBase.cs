@@ -222,7 +222,11 @@ namespace WebEcs
 
             try
             {
-                iekey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Internet Explorer");
+                // Internet Explorer and its registry are on Windows only
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    iekey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Internet Explorer");
+                }
                 string sVersion = iekey == null ? null : (string)(iekey.GetValue("svcVersion") ?? iekey.GetValue("Version"));
                 if (sVersion == null)
                 {

@@ -88,7 +88,14 @@ namespace WebEcs
             }
 
             // Closing the window ends Application.Run and the agent quits
-            BeginInvoke((MethodInvoker)Close);
+            try
+            {
+                BeginInvoke((MethodInvoker)Close);
+            }
+            catch (InvalidOperationException) when (IsDisposed)
+            {
+                // The user closed the window already and the agent is quitting
+            }
         }
     }
 }

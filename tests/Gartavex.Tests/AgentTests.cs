@@ -101,6 +101,18 @@ namespace Gartavex.Tests
         }
 
         [Fact]
+        public void ReportsANewPasswordThatTheSiteRejects()
+        {
+            using (AgentRun run = new AgentRun(ACCOUNT + "\texpired"))
+            {
+                run.RunAgent(AgentRun.Startup("user@example.com", "secret1", "0", "1").Replace("secret2", ""));
+
+                Assert.Contains("1\tCannot change password", run.ReadWork("WebEcsError.txt"));
+                Assert.False(File.Exists(run.Work("WebEcsStatus.txt")), run.ReadWork("WebEcsStatus.txt"));
+            }
+        }
+
+        [Fact]
         public void StopsWhenTheAbortFileIsPresent()
         {
             using (AgentRun run = new AgentRun(ACCOUNT))
