@@ -123,8 +123,8 @@ namespace WebEcs.AutoDialog
             {
                 WebEcsBase.WriteCaptureFile("Answering '" + szCaption.szText + "' to dialog '" + szParentCaption.szText + "'", 0);
                 NativeWin32.SetForegroundWindow(NativeWin32.GetParent(hWnd));
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
             }
 
             return true;

@@ -2156,8 +2156,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
             }
 
             // •	Digital Cert dialog type
@@ -2170,8 +2170,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
             }
 
             // •	Popup dialog Warning type
@@ -2189,8 +2189,8 @@ namespace WebEcs
                     SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                     // Click and release left mouse button
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 }
                 
                 // Button is "Yes"
@@ -2200,8 +2200,8 @@ namespace WebEcs
                     SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                     // Click and release left mouse button
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 }
             }
 
@@ -2218,8 +2218,8 @@ namespace WebEcs
                     SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                     // Click and release left mouse button
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 }
 
                 // Button is "Yes"
@@ -2229,8 +2229,8 @@ namespace WebEcs
                     SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                     // Click and release left mouse button
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 }
             }
 
@@ -2246,7 +2246,7 @@ namespace WebEcs
                     SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                     // Set the text of the edit box
-                    NativeWin32.SendMessage(hWnd, osControl.WM_SETTEXT, (int)0, sCurrentUploadFile);
+                    NativeWin32.SendMessage(hWnd, osControl.WM_SETTEXT, 0, sCurrentUploadFile);
                 }
             }
 
@@ -2260,8 +2260,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 
                 System.Threading.Thread.Sleep(500);
                 if (NativeWin32.IsWindow(NativeWin32.GetParent(hWnd)))
@@ -2283,8 +2283,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 
                 System.Threading.Thread.Sleep(500);
                 if (NativeWin32.IsWindow(NativeWin32.GetParent(hWnd)))
@@ -2306,8 +2306,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 System.Threading.Thread.Sleep(500);
 
                 if (NativeWin32.IsWindow(NativeWin32.GetParent(hWnd)))
@@ -2329,8 +2329,8 @@ namespace WebEcs
                 SwitchToAndActivateDialog(NativeWin32.GetParent(hWnd));
 
                 // Click and release left mouse button
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
                 System.Threading.Thread.Sleep(500);
                 if (NativeWin32.IsWindow(NativeWin32.GetParent(hWnd)))
                 {
@@ -2359,8 +2359,8 @@ namespace WebEcs
             if (sButtonCaption.Equals(webScript.OpenButtonCaption))
             {
                 NativeWin32.SetFocus(hWnd);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONDOWN, 0, 0);
+                NativeWin32.SendMessage(hWnd, osControl.WM_LBUTTONUP, 0, 0);
             }
             
             return true;
@@ -2389,8 +2389,8 @@ namespace WebEcs
                         SwitchToAndActivateDialog(NativeWin32.GetParent(hWndButton));
 
                         // Click and release left mouse button
-                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONDOWN, 0, 0);
+                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONUP, 0, 0);
                         
                         WriteCaptureFile("AutomateDialogButton for dialog '" + sDialog + "' and button '" + sButton + "'", 0);
 
@@ -2430,8 +2430,8 @@ namespace WebEcs
                         SwitchToAndActivateDialog(NativeWin32.GetParent(hWndButton));
 
                         // Click and release left mouse button
-                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONDOWN, (int)0, (int)0);
-                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONUP, (int)0, (int)0);
+                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONDOWN, 0, 0);
+                        NativeWin32.SendMessage(hWndButton, osControl.WM_LBUTTONUP, 0, 0);
                         System.Threading.Thread.Sleep(500);
 
                         if (NativeWin32.IsWindow(hWndDialog))
@@ -2481,7 +2481,7 @@ namespace WebEcs
             int CurrentThread = NativeWin32.GetCurrentThreadId();
 
             // Get the thread ID of the foreground window
-            int AppThread = NativeWin32.GetWindowThreadProcessId(NativeWin32.GetForegroundWindow(), (int)0);
+            int AppThread = NativeWin32.GetWindowThreadProcessId(NativeWin32.GetForegroundWindow(), 0);
 
             // Attach the threads of the current application and the foreground window
             NativeWin32.AttachThreadInput(CurrentThread, AppThread, true);
