@@ -56,7 +56,7 @@ namespace WebEcs
         [STAThread]
         static void Main(string[] args)
         {
-            DravodexMain im = new DravodexMain();
+            new DravodexMain();
         }
 
         //**********************//
@@ -201,31 +201,31 @@ namespace WebEcs
             // Set domain as a trusted site in the Windows registry so that the IE
             // browser does not block any portion of the processing
 
-            RegistryKey iharoot = null;
-            RegistryKey ihasetting = null;
+            RegistryKey domainroot = null;
+            RegistryKey productionsetting = null;
             RegistryKey testsetting = null;
 
             try
             {
                 // Open and create root key
                 WriteCaptureFile("Setting web site as a trusted site for the zone map in the Windows registry", 0);
-                iharoot = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example", true);
-                if (iharoot == null)
+                domainroot = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example", true);
+                if (domainroot == null)
                 {
-                    iharoot = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example");
-                    iharoot.Close();
+                    domainroot = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example");
+                    domainroot.Close();
                 }
 
                 // Open and set trusted value for the production domain
-                ihasetting = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example\\transactionassistant", true);
-                if (ihasetting == null)
+                productionsetting = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example\\transactionassistant", true);
+                if (productionsetting == null)
                 {
-                    ihasetting = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example\\transactionassistant");
+                    productionsetting = Microsoft.Win32.Registry.CurrentUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Internet Settings\\ZoneMap\\Domains\\claimsportal.example\\transactionassistant");
                 }
-                if (ihasetting != null)
+                if (productionsetting != null)
                 {
-                    ihasetting.SetValue("https", 2);
-                    ihasetting.Close();
+                    productionsetting.SetValue("https", 2);
+                    productionsetting.Close();
                 }
 
                 // Open and set trusted value for the test domain
@@ -246,13 +246,13 @@ namespace WebEcs
             }
             finally
             {
-                if (iharoot != null)
+                if (domainroot != null)
                 {
-                    iharoot.Close();
+                    domainroot.Close();
                 }
-                if (ihasetting != null)
+                if (productionsetting != null)
                 {
-                    ihasetting.Close();
+                    productionsetting.Close();
                 }
                 if (testsetting != null)
                 {
